@@ -36,11 +36,7 @@ namespace UnityEngine
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
         public T GetComponent<T>() where T : Component { return gameObject.GetComponent<T>(); }
         public T GetComponentInParent<T>() where T : Component { return gameObject.GetComponentInParent<T>(); }
-        public T GetComponentInChildren<T>() where T : Component
-        {
-            T[] all = gameObject.GetComponentsInChildren<T>(false);
-            return all.Length > 0 ? all[0] : null;
-        }
+        public T GetComponentInChildren<T>() where T : Component { return gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component
         {
             return gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -92,6 +88,13 @@ namespace UnityEngine
                 if (t != null) return t;
             }
             return null;
+        }
+
+        /// <summary>Itself first, then its children.</summary>
+        public T GetComponentInChildren<T>() where T : Component
+        {
+            T[] all = GetComponentsInChildren<T>(false);
+            return all.Length > 0 ? all[0] : null;
         }
 
         public T[] GetComponentsInChildren<T>(bool includeInactive) where T : Component
