@@ -62,13 +62,11 @@ namespace Jotunn.Entities
     public class CustomPiece
     {
         public readonly GameObject PiecePrefab;
-        public readonly Piece Piece;
         public readonly PieceConfig Config;
 
         public CustomPiece(GameObject piecePrefab, bool fixReference, PieceConfig pieceConfig)
         {
             PiecePrefab = piecePrefab;
-            Piece = piecePrefab.GetComponent<Piece>();
             Config = pieceConfig;
         }
     }
