@@ -1,6 +1,5 @@
 // Plain stand-in for the Unity engine: only the members that the plug-in and its host call.
 // GameObjects hold components and children; there is no scene, rendering or inactive state.
-using System;
 using System.Collections.Generic;
 using System.Reflection;
 
