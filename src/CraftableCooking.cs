@@ -191,9 +191,9 @@ namespace CraftableCooking
             if (!string.IsNullOrEmpty(def.Fuel) && def.Fuel != raw)
                 req.Add(new RequirementConfig(def.Fuel, def.FuelAmount, 0, true));
             RecipeConfig cfg = new RecipeConfig();
-            // The recipe name includes the clone, so the same cooked item can have its own recipe
-            // at each station without name clashes.
-            cfg.Name = "Recipe_CraftableCooking_" + def.Clone + "_" + cooked;
+            // The recipe name includes the clone and the raw item, so the same cooked item can have
+            // its own recipe at each station and from each raw input without name clashes.
+            cfg.Name = "Recipe_CraftableCooking_" + def.Clone + "_" + raw + "_" + cooked;
             cfg.Item = cooked;
             cfg.Amount = 1;
             cfg.CraftingStation = def.Clone;

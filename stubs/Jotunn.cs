@@ -2,7 +2,7 @@
 // and entities that the plug-in builds, and managers that do the work it asks of them. The prefab
 // manager finds the game's prefabs by name and clones them, the localization manager hands its
 // translations to the game's Localization, the piece manager keeps each piece under its piece
-// table and the item manager keeps the recipes.
+// table and the item manager keeps the recipes, one per name.
 using System;
 using System.Collections.Generic;
 using Jotunn.Configs;
@@ -135,6 +135,10 @@ namespace Jotunn.Managers
 
         public readonly List<CustomRecipe> Recipes = new List<CustomRecipe>();
 
-        public void AddRecipe(CustomRecipe customRecipe) { Recipes.Add(customRecipe); }
+        // A recipe is known by its name: a second one under a name already added is rejected.
+        public void AddRecipe(CustomRecipe customRecipe)
+        {
+            if (!Recipes.Exists(r => r.Config.Name == customRecipe.Config.Name)) Recipes.Add(customRecipe);
+        }
     }
 }

@@ -116,12 +116,13 @@ public class CraftableCookingTests
             CookingStation second = child.AddComponent<CookingStation>();
             second.m_conversion.AddRange(oven.GetComponent<CookingStation>().m_conversion);
             second.m_conversion.Add(new CookingStation.ItemConversion { m_from = Host.Item("Wood"), m_to = Host.Item("Coal") });
+            second.m_conversion.Add(new CookingStation.ItemConversion { m_from = Host.Item("Resin"), m_to = Host.Item("Coal") });
             second.m_conversion.Add(new CookingStation.ItemConversion { m_from = Host.Item("Wood") });
             Piece piece = oven.GetComponent<Piece>();
             piece.m_resources = piece.m_resources.Append(new Piece.Requirement { m_amount = 3 }).Append(new Piece.Requirement { m_resItem = Host.Item("Flint"), m_recover = false }).ToArray();
         });
 
-        Assert.Equal(new[] { "Bread: BreadDough x1, Wood x1", "MeatPie: MeatPieUncooked x1, Wood x1", "Coal: Wood x1" }, Recipes("piece_oven_plus"));
+        Assert.Equal(new[] { "Bread: BreadDough x1, Wood x1", "MeatPie: MeatPieUncooked x1, Wood x1", "Coal: Wood x1", "Coal: Resin x1, Wood x1" }, Recipes("piece_oven_plus"));
         Assert.Equal(new[] { "Stone x15", "Iron x4", "Flint x1 lost" }, Costs("piece_oven_plus"));
     }
 
